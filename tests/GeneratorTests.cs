@@ -94,8 +94,9 @@ public class GeneratorTests
                 public class Order { public Customer Buyer { get; set; } public System.Collections.Generic.List<Line> Lines; }
                 public class Customer { }
                 public class Line { }
-                public class SpecialOrder : Order { public Extra Extra { get; set; } }
-                public class Extra { }
+                public class ExtraImplementation : IExtra { }
+                public class SpecialOrder : Order { public IExtra Extra { get; set; } }
+                public interface IExtra { }
                 public class Reply { }
                 public class Note { }
                 public class Parameter { }
@@ -114,7 +115,7 @@ public class GeneratorTests
             }
             """);
 
-        Assert.Equal(new[] { "App.Customer", "App.Extra", "App.Line", "App.Note", "App.Order", "App.Parameter", "App.Reply", "App.SpecialOrder" },
+        Assert.Equal(new[] { "App.Customer", "App.ExtraImplementation", "App.IExtra", "App.Line", "App.Note", "App.Order", "App.Parameter", "App.Reply", "App.SpecialOrder" },
             Registered(source));
     }
 

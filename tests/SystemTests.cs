@@ -14,10 +14,14 @@ public class SystemTests
     [Fact]
     public void ListsReorder()
     {
-        var numbers = Enumerable.Range(0, 50).ToList();
-        numbers.Shuffle();
-        Assert.Equal(Enumerable.Range(0, 50), numbers.Order());
-        Assert.NotEqual(Enumerable.Range(0, 50), numbers);
+        var shuffled = new HashSet<string>();
+        for (var i = 0; i < 20; i++)
+        {
+            var pair = new List<string> { "a", "b" };
+            pair.Shuffle();
+            shuffled.Add(string.Join(",", pair));
+        }
+        Assert.Equal(new[] { "a,b", "b,a" }, shuffled.Order());
 
         var list = new List<string> { "a", "b", "c" };
         var collection = new ObservableCollection<string>(list);

@@ -35,7 +35,7 @@ public class GeneratorTests
                 using SolmeTix.Trimming;
                 [KeepForReflection] public class Kept { public void Run() { } public T Make<T>() => default; void Hidden() { } }
                 public class Derived : Kept { }
-                public class WithMember { [KeepForReflection] public int Value; }
+                public class WithMember { [KeepForReflection] public int Value; [KeepForReflection] public class Inner { public void Go() { } } }
                 [KeepForReflection] public interface IKept { }
                 public class Implementer : IKept { }
                 public class Frame : SolmeTix.IFrame { }
@@ -43,8 +43,9 @@ public class GeneratorTests
             }
             """);
 
-        Assert.Equal(new[] { "App.Derived", "App.Frame", "App.IKept", "App.Implementer", "App.Kept", "App.WithMember" },
-            Registered(source));
+        Assert.Equal(new[] { "App.Derived", "App.Frame", "App.IKept", "App.Implementer", "App.Kept", "App.WithMember+Inner",
+            "App.WithMember" }, Registered(source));
+        Assert.Contains("DynamicDependency(\"Go\", \"App.WithMember.Inner\", \"App\")", source);
         Assert.Contains("DynamicDependency(\"Run\", \"App.Kept\", \"App\")", source);
         Assert.Contains("DynamicDependency(\"Make``1\", \"App.Kept\", \"App\")", source);
         Assert.DoesNotContain("Hidden", source);

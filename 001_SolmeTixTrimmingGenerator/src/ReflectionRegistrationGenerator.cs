@@ -118,7 +118,7 @@ public sealed class ReflectionRegistrationGenerator : IIncrementalGenerator
                     {
                         code.Append("[global::System.Diagnostics.CodeAnalysis.DynamicDependency(")
                             .Append(Literal(member)).Append(", ")
-                            .Append(Literal(MetadataName(type.OriginalDefinition).Replace('+', '/')))
+                            .Append(Literal(MetadataName(type.OriginalDefinition).Replace('+', '.')))
                             .Append(", ").Append(Literal(type.ContainingAssembly.Name)).Append(")]\n");
                     }
                 }

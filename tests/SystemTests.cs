@@ -205,7 +205,12 @@ public class SystemTests
         Assert.False(typeof(string).Is(typeof(IEquatable<>).MakeGenericType(structParameter)));
         Assert.True(typeof(ObservableCollection<int>).Is(typeof(Collection<>).MakeGenericType(structParameter)));
         Assert.False(typeof(ObservableCollection<string>).Is(typeof(Collection<>).MakeGenericType(structParameter)));
+        Assert.False(typeof(int).Is(typeof(WeakReference<>).GetGenericArguments()[0]));
+        Assert.False(typeof(string).Is(typeof(NeedsNew<>).GetGenericArguments()[0]));
+        Assert.True(typeof(object).Is(typeof(NeedsNew<>).GetGenericArguments()[0]));
     }
+
+    private class NeedsNew<T> where T : new() { }
 
     [Fact]
     public void GenericArgumentsAreFoundOrRefused()

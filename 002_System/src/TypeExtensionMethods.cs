@@ -60,6 +60,15 @@ namespace System
                 // if baseType is open-generic parameter check if realType
                 // meets all constraints for that parameter
 
+                // The class and new() constraints are flags, not constraint types, so a concrete
+                // type is checked against them here.
+                GenericParameterAttributes flags = baseTypeInfo.GenericParameterAttributes;
+                if (!type.IsGenericParameter
+                    && ((flags.HasFlag(GenericParameterAttributes.ReferenceTypeConstraint) && typeInfo.IsValueType)
+                        || (flags.HasFlag(GenericParameterAttributes.DefaultConstructorConstraint) && !typeInfo.IsValueType
+                            && (typeInfo.IsAbstract || SolmeTix.Trimming.ReflectionTypes.Get(type).GetConstructor(_emptyTypes) == null))))
+                    return false;
+
                 return Is(type, baseTypeInfo.GetGenericParameterConstraints(), currentParamType);
             }
 

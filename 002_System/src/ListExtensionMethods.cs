@@ -22,10 +22,9 @@ public static class ListExtensionMethods
             // first equal item, duplicates may move a different copy than the one at index1.
             int index1 = RandomHelper.Next(0, self.Count);
             var item = self[index1];
-            // The upper bound is Count - 1 because the item is removed before Insert, so the list
-            // is one shorter at that moment. With Count 5, index2 falls in 0..3, so the item never
-            // lands at the last slot in this step.
-            int index2 = RandomHelper.Next(0, self.Count - 1);
+            // The item is removed before Insert, so the list is one shorter at that moment and
+            // index Count - 1 appends it. With Count 5, index2 falls in 0..4, the last slot included.
+            int index2 = RandomHelper.Next(0, self.Count);
             self.Remove(item);
             self.Insert(index2, item);
         }

@@ -68,8 +68,8 @@ public static class StringExtensionMethods
         // FormatException.
         if (self == null)
             return "";
-        var preValue = Convert.FromBase64String(self);
-        return Encoding.UTF8.GetString(preValue);
+        var bytes = Convert.FromBase64String(self);
+        return Encoding.UTF8.GetString(bytes);
     }
 
     /// <summary>
@@ -80,8 +80,8 @@ public static class StringExtensionMethods
     {
         if (self == null)
             return 0;
-        var preValue = Convert.FromBase64String(self);
-        var value = Encoding.UTF8.GetString(preValue);
+        var bytes = Convert.FromBase64String(self);
+        var value = Encoding.UTF8.GetString(bytes);
         return value.ParseToInt();
     }
 
@@ -92,8 +92,8 @@ public static class StringExtensionMethods
     {
         if (self == null)
             return 0;
-        var preValue = Convert.FromBase64String(self);
-        var value = Encoding.UTF8.GetString(preValue);
+        var bytes = Convert.FromBase64String(self);
+        var value = Encoding.UTF8.GetString(bytes);
         return value.ParseToUlong();
     }
 

@@ -211,9 +211,9 @@ public sealed class ReflectionRegistrationGenerator : IIncrementalGenerator
             {
                 return Array.Empty<ITypeSymbol>();
             }
-            var ownerAssembly = method.ContainingNamespace?.ToDisplayString() ?? "";
-            if (!ownerAssembly.StartsWith("SolmeTix", StringComparison.Ordinal)
-                && ownerAssembly != "SQLite")
+            var ownerNamespace = method.ContainingNamespace?.ToDisplayString() ?? "";
+            if (!ownerNamespace.StartsWith("SolmeTix", StringComparison.Ordinal)
+                && ownerNamespace != "SQLite")
             {
                 return Array.Empty<ITypeSymbol>();
             }
@@ -222,7 +222,7 @@ public sealed class ReflectionRegistrationGenerator : IIncrementalGenerator
             var methodNames = new[] { "Serialize", "Deserialize", "AsJson", "OfJson",
                 "GetAsJson", "SetAsJson", "Set", "Json", "WithJsonContent",
                 "ListenCallback", "Send" };
-            if (ownerAssembly != "SQLite" && !methodNames.Contains(method.Name))
+            if (ownerNamespace != "SQLite" && !methodNames.Contains(method.Name))
             {
                 return Array.Empty<ITypeSymbol>();
             }

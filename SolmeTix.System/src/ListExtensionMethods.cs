@@ -155,8 +155,7 @@ public static class ListExtensionMethods
     }
 
     /// <summary>
-    /// Returns the same list so calls can be chained. AddRange is not shown here, so how it handles
-    /// a null array depends on that helper.
+    /// Returns the same list so calls can be chained.
     /// </summary>
     public static IList<T> Add<T>(this IList<T> list, params T[] objects)
     {

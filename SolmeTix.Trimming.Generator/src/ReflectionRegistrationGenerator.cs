@@ -24,7 +24,7 @@ namespace SolmeTix.Trimming.Generator;
 /// It also emits one [DynamicDependency] per public ordinary method on each
 /// detected type, so the linker keeps that member surface.
 /// </summary>
-[Microsoft.CodeAnalysis.Generator]
+[Generator]
 public sealed class ReflectionRegistrationGenerator : IIncrementalGenerator
 {
     public void Initialize(IncrementalGeneratorInitializationContext context)
@@ -298,6 +298,6 @@ public sealed class ReflectionRegistrationGenerator : IIncrementalGenerator
             return MetadataName(type.ContainingType) + "+" + type.MetadataName;
         }
 
-        static string Literal(string value) => Microsoft.CodeAnalysis.CSharp.SymbolDisplay.FormatLiteral(value, true);
+        static string Literal(string value) => SymbolDisplay.FormatLiteral(value, true);
     }
 }
